@@ -24,13 +24,12 @@ namespace AuthFeedBusDistributorConsole
             {
                 Console.WriteLine(usage);
 
-                // The loop never breaks; it ends only when an exception escapes a command.
+                // The loop ends at the end of input, or when an exception escapes a command.
                 while (true)
                 {
                     var line = Console.ReadLine();
+                    if (line == null) break;
 
-                    // Console.ReadLine returns null at end of input, so Split would throw here;
-                    // the catch below then prints the exception and Main returns.
                     var parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     // Blank or all-space lines yield no parts and are ignored without showing the
                     // usage text.
