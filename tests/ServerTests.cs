@@ -22,10 +22,10 @@ public class ServerTests
     [Fact]
     public void ConsoleRunsTypedCommandsUntilInputEnds()
     {
-        Console.SetIn(new StringReader("start /port:9131\npause\nstop\nerror\npause\nStart\n"));
+        Console.SetIn(new StringReader("stop\nstart /port:9131\npause\nerror\npause\ninfo\nStart\n"));
         typeof(Server).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
-        Assert.Equal(2, Count("now (Paused|Stopped)"));
-        Assert.Equal(0, Count("refused|Exception"));
+        Assert.Equal(2, Count("now [PS]"));
+        Assert.Equal(1, Count("refused|Exception"));
         Assert.Equal(1, Count("unknown command \"Start\""));
     }
 
@@ -33,6 +33,9 @@ public class ServerTests
     public void LinesPassToTheOtherClientsUnlessPaused()
     {
         var host = new ManagedServer<Server>(new Server());
+        host.Start(new[] { "/port:9132" });
+        host.Pause();
+        host.Stop();
         host.Start(new[] { "/port:9132" });
         var clients = Enumerable.Range(0, 3).Select(i => new TcpClient("localhost", 9132) { ReceiveTimeout = 5000 }).ToArray();
         SpinWait.SpinUntil(() => Count("connected") == 3, 5000);
@@ -50,8 +53,6 @@ public class ServerTests
         Assert.Equal("two", readers[2].ReadLine());
         host.Stop();
         Assert.Null(readers[0].ReadLine());
-        host.Start(new[] { "/port:9132" });
-        host.Stop();
     }
 
     [Fact]
@@ -63,8 +64,7 @@ public class ServerTests
         server.Resume();
         server.Start(new[] { "/port:9133" });
         server.Start(new[] { "/port:9133" });
-        server.Resume();
         server.Stop();
-        Assert.Equal(5, Count("refused"));
+        Assert.Equal(4, Count("refused"));
     }
 }

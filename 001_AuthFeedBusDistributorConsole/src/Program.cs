@@ -28,7 +28,7 @@ namespace AuthFeedBusDistributorConsole
                 while (true)
                 {
                     var line = Console.ReadLine();
-                    if (line == null) break;
+                    if (line == null) { server.Stop(); break; }
 
                     var parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     // Blank or all-space lines yield no parts and are ignored without showing the

@@ -28,7 +28,7 @@ namespace AlvaTix.AuthFeedBus.Distributor
 
         protected override void OnStop()
         {
-            listener.Stop();
+            listener.Stop(); paused = false;
             var all = clients.Keys;
             clients.Clear();
             foreach (var client in all) client.Close();
