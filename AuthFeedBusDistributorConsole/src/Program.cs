@@ -57,19 +57,19 @@ namespace AuthFeedBusDistributorConsole
                                 server.Resume();
                                 break;
                             case "verbose":
-                                ((StateManagedServer)server.Server).TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Verbose;
+                                server.Server.TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Verbose;
                                 break;
                             case "info":
-                                ((StateManagedServer)server.Server).TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Information;
+                                server.Server.TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Information;
                                 break;
                             case "warning":
-                                ((StateManagedServer)server.Server).TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Warning;
+                                server.Server.TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Warning;
                                 break;
                             case "error":
-                                ((StateManagedServer)server.Server).TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Error;
+                                server.Server.TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Error;
                                 break;
                             case "off":
-                                ((StateManagedServer)server.Server).TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Off;
+                                server.Server.TraceSource.Switch.Level = System.Diagnostics.SourceLevels.Off;
                                 break;
                             default:
                                 // Shows the whole typed line, not just the first word. Matching is
