@@ -20,6 +20,8 @@ namespace AlvaTix.Services
 
         public TraceSource TraceSource { get; }
 
+        protected bool Paused => state == State.Paused;
+
         public void Start(string[] args) { Change("Start", () => OnStart(args), State.Running, State.Stopped); }
         public void Stop() { Change("Stop", OnStop, State.Stopped, State.Running, State.Paused); }
         public void Pause() { Change("Pause", OnPause, State.Paused, State.Running); }
@@ -27,8 +29,8 @@ namespace AlvaTix.Services
 
         protected abstract void OnStart(string[] args);
         protected abstract void OnStop();
-        protected abstract void OnPause();
-        protected abstract void OnResume();
+        protected virtual void OnPause() { }
+        protected virtual void OnResume() { }
 
         void Change(string command, Action action, State to, params State[] from)
         {

@@ -16,7 +16,6 @@ namespace AlvaTix.AuthFeedBus.Distributor
     {
         readonly ConcurrentDictionary<TcpClient, StreamWriter> clients = new();
         TcpListener listener;
-        bool paused;
 
         protected override void OnStart(string[] args)
         {
@@ -28,14 +27,11 @@ namespace AlvaTix.AuthFeedBus.Distributor
 
         protected override void OnStop()
         {
-            listener.Stop(); paused = false;
+            listener.Stop();
             var all = clients.Keys;
             clients.Clear();
             foreach (var client in all) client.Close();
         }
-
-        protected override void OnPause() { paused = true; }
-        protected override void OnResume() { paused = false; }
 
         async void Accept(TcpListener listener)
         {
@@ -57,7 +53,7 @@ namespace AlvaTix.AuthFeedBus.Distributor
                 string line;
                 while ((line = await reader.ReadLineAsync()) != null)
                 {
-                    if (paused) continue;
+                    if (Paused) continue;
                     TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Passing on: {0}", line);
                     foreach (var other in clients.Where(c => c.Key != client))
                         try { lock (other.Value) other.Value.WriteLine(line); }
